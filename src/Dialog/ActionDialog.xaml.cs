@@ -52,6 +52,9 @@ namespace FS20MST2.Dialog
 			// slider, and the slider handler indexes into possibleTimes.
 			possibleTimes = Times();
 
+			// The slider position is an index into possibleTimes, so it must reach the last one.
+			SliderTime.Maximum = possibleTimes.Length - 1;
+
 			FS20Action = new FS20Command();
 
 			// These rules are given the dialog so that they can reach it while they validate.
