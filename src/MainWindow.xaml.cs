@@ -354,9 +354,9 @@ namespace FS20MST2
                 try
                 {
                     config = (Config) serializer.Deserialize(reader);
+                    this.filename = config.LastConfigFile;
                     this.DefaultHouseCode = config.DefaultHouseCode;
                     this.DefaultSavePath = config.DefaultSavePath;
-                    this.filename = config.LastConfigFile;
                     isLoaded = true;
                 }
                 catch
@@ -513,6 +513,7 @@ namespace FS20MST2
             this.CurrentMakro = null;
             this.MakroList = new ObservableCollection<Makro>();
             this.makroListChanged = false;
+            this.filename = String.Empty;
         }
 
         private void MenuItem_Open(object sender, RoutedEventArgs e)
@@ -912,6 +913,7 @@ namespace FS20MST2
             // Flagged as changed even after a read error, since the imported list has no XML file
             // behind it.
             this.makroListChanged = true;
+            this.filename = String.Empty;
             this.MakroList = makroList;
             if (MakroList.Count >= 1)
             {
