@@ -117,6 +117,14 @@ namespace FS20MST2.Tests
 
             makro.EndTrigger = false;
             Assert.Equal(0, makro.GetMST1MakroBytes()[4]);
+
+            // A zero interval never reaches the current time: the start time stays the next due time.
+            makro.IntervallTrigger = true;
+            makro.StartTime = new DateTime(2010, 1, 1, 0, 0, 0);
+            makro.Intervall = new DateTime(2010, 1, 1, 0, 0, 0);
+            var interval = System.Threading.Tasks.Task.Run(() => makro.GetMST1MakroBytes());
+            Assert.True(interval.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal((128, 0, 0), (interval.Result[4], interval.Result[9], interval.Result[10]));
         }
 
         [Fact]

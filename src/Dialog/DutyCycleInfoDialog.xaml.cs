@@ -145,10 +145,14 @@ namespace FS20MST2.Dialog
                     while (tempDate <= makroTemp.EndTime)
                     {
                         iTemp = this.AddUsage(iTemp, makroTemp.WeekdaysTime, tempDate.Hour, makroTemp.FS20Actions.Count);
-                        // Intervall must be longer than zero; otherwise tempDate never advances
-                        // and the loop does not end.
+                        // A zero interval (the default until the time is edited) does not
+                        // advance tempDate, so the start hour is counted once.
                         tempDate = tempDate.AddHours(makroTemp.Intervall.Hour);
                         tempDate = tempDate.AddMinutes(makroTemp.Intervall.Minute);
+                        if (makroTemp.Intervall.Hour == 0 && makroTemp.Intervall.Minute == 0)
+                        {
+                            break;
+                        }
                     }
                 }
             }

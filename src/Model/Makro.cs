@@ -675,7 +675,8 @@ namespace FS20MST2.Model
 				// Steps forward from the start time by whole intervals until it reaches the
 				// current clock time, and writes that as the next due time. For example, with
 				// start 08:00, interval 02:30 and now 13:10, it produces 08:00, 10:30, 13:00,
-				// 15:30.
+				// 15:30. Steps that come back to the start time without reaching the clock time (a
+				// zero interval, or 08:00 every 12:00 after 20:00) stop there, at the start time.
 				DateTime tempTime = StartTime;
 
 				while (tempTime.Hour < DateTime.Now.Hour || 
@@ -683,6 +684,10 @@ namespace FS20MST2.Model
 				{
 					tempTime = tempTime.AddHours(Intervall.Hour);
 					tempTime = tempTime.AddMinutes(Intervall.Minute);
+					if (tempTime.TimeOfDay == StartTime.TimeOfDay)
+					{
+						break;
+					}
 				}
 
 				config[9] = (byte)tempTime.Hour;
