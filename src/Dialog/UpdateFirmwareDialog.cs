@@ -29,9 +29,11 @@ namespace FS20MST2.Dialog
                 {
                     // The length comes from Window_Loaded through RunWorkerAsync.
                     int firmwareLength = Convert.ToInt32(e.Argument);
-                    FileStream fileStream =  this.firmwareBinFile.Open(FileMode.Open);
+                    FileStream fileStream =  this.firmwareBinFile.OpenRead();
                     try
                     {
+                        // The firmware follows the 4-byte length header that Window_Loaded read.
+                        fileStream.Seek(4, SeekOrigin.Begin);
                         BinaryReader reader = new BinaryReader(fileStream);
                         // Firmware bytes from the file
                         byte[] line = null;
@@ -151,7 +153,7 @@ namespace FS20MST2.Dialog
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            FileStream fileStream = this.firmwareBinFile.Open(FileMode.Open);
+            FileStream fileStream = this.firmwareBinFile.OpenRead();
             try
             {
                 BinaryReader reader = new BinaryReader(fileStream);
@@ -166,7 +168,7 @@ namespace FS20MST2.Dialog
                 firmwareLength += lineBytesRead[3] * 0x10000;
 
                 // This stream is closed in the finally below; the worker opens the file again on
-                // its own.
+                // its own. Both open it read-only and shared, so the two may overlap.
                 this.firmwareWriter.RunWorkerAsync(firmwareLength);
             }
             finally
