@@ -518,6 +518,7 @@ namespace FS20MST2
 
         private void MenuItem_Open(object sender, RoutedEventArgs e)
         {
+            this.CheckMakroListChanged();
             CloseFs20AktionsManagementWindow();
             OpenFileDialog dlg = new OpenFileDialog();
             // Window-übergreifenden Pfad verwenden, Default: Eigene Dateien (XP) bzw. Dokumente (Vista/7)
@@ -536,9 +537,9 @@ namespace FS20MST2
                 char[] seperator = new char[] {'.'};
                 String[] strlist = null;
                 strlist = dlg.FileName.Split(seperator);
-                // The text after the last dot decides the format and is compared case-sensitively.
-                // A name without a dot yields the whole name.
-                string extension = strlist[strlist.Length - 1];
+                // The text after the last dot decides the format, whatever its case. A name
+                // without a dot yields the whole name.
+                string extension = strlist[strlist.Length - 1].ToLower();
 
                 // Unterscheidung um alte oder neue Makrodatei zu öffnen
                 if (extension == "xml")
@@ -564,7 +565,7 @@ namespace FS20MST2
             string[] test = filename.Split(new char[] {'.'});
             // Splitting an empty string yields one empty element, so an empty name also goes to
             // Save As.
-            string lastChar = test[test.Length - 1];
+            string lastChar = test[test.Length - 1].ToLower();
             if (filename == String.Empty || lastChar != "xml")
             {
                 SaveCurrentMakroListAs();
@@ -949,7 +950,7 @@ namespace FS20MST2
 
         /// <summary>
         /// makroListChanged is cleared only after Serialize succeeds. If the file cannot be opened
-        /// for writing, no message appears and the flag stays set.
+        /// for writing, an error is shown and the flag stays set.
         /// </summary>
         private void SaveCurrentMakroList(string filename)
         {
@@ -971,8 +972,9 @@ namespace FS20MST2
                     writer.Close();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageUtils.ShowError(String.Format("Die Makroliste konnte nicht gespeichert werden.\r\n{0}", ex.Message));
             }
         }
 
