@@ -60,14 +60,15 @@ namespace FS20MST2.Dialog
                 newFs20CommandDialog.Owner = this;
 
                 // Prefill comes from the Makro's own trigger while this flag is set, which
-                // ButtonClear turns off. Otherwise it comes from the last command added here.
+                // ButtonClear turns off. Otherwise it comes from the last command added here, if
+                // one was added since the last ButtonClear.
                 if (this.homeAutomationCodeCanBeDefaulted)
                 {
                     newFs20CommandDialog.HouseCode =this.currentMakroToShow.FS20Trigger.HouseCode;
                     newFs20CommandDialog.Adress = this.currentMakroToShow.FS20Trigger.Adress;
                     newFs20CommandDialog.Command = this.currentMakroToShow.FS20Trigger.Command;
                 }
-                else
+                else if (this.lastFS20Command != null)
                 {
                     newFs20CommandDialog.HouseCode = this.lastFS20Command.HouseCode;
                     newFs20CommandDialog.Adress = this.lastFS20Command.Adress;
