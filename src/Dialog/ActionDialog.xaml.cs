@@ -220,7 +220,7 @@ namespace FS20MST2.Dialog
 				}
 			}
 
-			ComboBoxCommand.Items.Add(FS20Command.CommandToString(255));
+			ComboBoxCommand.Items.Add(FS20Command.CommandToString(FS20Command.UnknownCommandOpcode));
 		}
 
 		/// <summary>
@@ -359,7 +359,7 @@ namespace FS20MST2.Dialog
 			FS20Action.Command = FS20Command.StringToCommand(ComboBoxCommand.SelectedItem.ToString());
 
 			// Bit 0x20 is the same test as Command >= 32 for the codes listed, 0 to 95.
-			ActionCommandUsesTime = (FS20Action.Command & 0x20) != 0;
+			ActionCommandUsesTime = (FS20Action.Command & FS20Command.AddonBit) != 0;
 
 			// The first switch to a timed command replaces the 255 "no time" marker with code 1,
 			// and the slider is moved to match.

@@ -81,7 +81,7 @@ namespace FS20MST2.Dialog
 				}
 			}
 
-			ComboBoxCommand.Items.Add(FS20Command.CommandToString(255));
+			ComboBoxCommand.Items.Add(FS20Command.CommandToString(FS20Command.UnknownCommandOpcode));
 
 			// The index of an entry is the input number, so 0 means no input.
 			ComboBoxInputTrigger.Items.Add("Kein Eingang");

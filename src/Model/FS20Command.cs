@@ -255,14 +255,12 @@ namespace FS20MST2.Model
         public string PauseLengthToString
         {
             get {
-                int tmp1 = 0;
                 // PauseLength counts tenths of a second. Example: 1234 gives 2m, 3s, 400ms.
-                tmp1 = PauseLength % 10;
-                tmp1 = tmp1 * 100;
+                int millisec = PauseLength % 10 * 100;
                 int sek = PauseLength / 10;
                 int sek2 = sek % 60;
                 int min = sek / 60;
-                return string.Format("{0}m, {1}s, {2}ms", min, sek2, tmp1);  
+                return string.Format("{0}m, {1}s, {2}ms", min, sek2, millisec);  
             }
         }
 
@@ -358,12 +356,12 @@ namespace FS20MST2.Model
                 case FS20Command.DimUpDown: return FS20MST2.Properties.Resources.Code15;
                 case FS20Command.TimeSet: return FS20MST2.Properties.Resources.Code16;
                 case FS20Command.SendStatus: return FS20MST2.Properties.Resources.Code17;
-                case 0x18: return FS20MST2.Properties.Resources.Code18;
-                case 0x19: return FS20MST2.Properties.Resources.Code19;
-                case 0x1A: return FS20MST2.Properties.Resources.Code1A;
-                case 0x1B: return FS20MST2.Properties.Resources.Code1B;
-                case 0x1E: return FS20MST2.Properties.Resources.Code1E;
-                case 0x1F: return FS20MST2.Properties.Resources.Code1F;
+                case FS20Command.OffForTimeOld: return FS20MST2.Properties.Resources.Code18;
+                case FS20Command.OnForTimeOff: return FS20MST2.Properties.Resources.Code19;
+                case FS20Command.OnOldForTimeOff: return FS20MST2.Properties.Resources.Code1A;
+                case FS20Command.Reset: return FS20MST2.Properties.Resources.Code1B;
+                case FS20Command.OnForTimeOld: return FS20MST2.Properties.Resources.Code1E;
+                case FS20Command.OnOldForTimeOld: return FS20MST2.Properties.Resources.Code1F;
                 
                 case 0x20: return FS20MST2.Properties.Resources.Code20 + FS20MST2.Properties.Resources.Code2X_3X;
                 case 0x21: return FS20MST2.Properties.Resources.Code21 + FS20MST2.Properties.Resources.Code2X_3X;
@@ -464,10 +462,10 @@ namespace FS20MST2.Model
             // Inverse of FS20StringToByte: each 2-bit field plus 1 becomes one digit, most
             // significant pair first. Example: 0x10 gives "1211"; 0x00 gives "1111", 0xFF gives
             // "4444".
-            result += (((value & (Int32)(0xC0)) >> 6) + 1).ToString();
-            result += (((value & (Int32)(0x30)) >> 4) + 1).ToString();
-            result += (((value & (Int32)(0x0C)) >> 2) + 1).ToString();
-            result += (((value & (Int32)(0x03)) >> 0) + 1).ToString();
+            result += (((value & 0xC0) >> 6) + 1).ToString();
+            result += (((value & 0x30) >> 4) + 1).ToString();
+            result += (((value & 0x0C) >> 2) + 1).ToString();
+            result += (((value & 0x03) >> 0) + 1).ToString();
 
             return result;
         }
@@ -625,7 +623,7 @@ namespace FS20MST2.Model
             // Codes above 0x40 are stored with an extra 0x20 offset and sent without it; this also
             // relies on Command being one of the codes listed in CommandToString.
             if (Command > 0x40)
-                bytes[3] = (byte)(Command - 0x20); // AddOn-Bit entfernen
+                bytes[3] = (byte)(Command - AddonBit); // AddOn-Bit entfernen
             return bytes;
         }
 

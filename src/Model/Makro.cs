@@ -119,7 +119,7 @@ namespace FS20MST2.Model
 		public Makro()
 		{
 			FS20Trigger = new FS20Command();
-			FS20Trigger.Command = 0xff;
+			FS20Trigger.Command = FS20Command.UnknownCommandOpcode;
 
 			WeekdaysTime = new Weekdays();
 			FS20Actions = new ObservableCollection<FS20Command>();
@@ -500,10 +500,10 @@ namespace FS20MST2.Model
 			// Layout: bytes 0 to 3 trigger, 4 to 5 start hour and minute, 6 to 7 end, 8 weekdays
 			// plus bit 7 interval flag, 9 to 10 interval, 11 input and start/end flags, 12 action
 			// count. Hours above 23 or minutes above 59 make the DateTime constructor throw.
-			makro.StartTime = new DateTime(2010, 1, 1, (int)makroBytes[4], (int)makroBytes[5], 0);
-			makro.EndTime = new DateTime(2010, 1, 1, (int)makroBytes[6], (int)makroBytes[7], 0);
+			makro.StartTime = new DateTime(2010, 1, 1, makroBytes[4], makroBytes[5], 0);
+			makro.EndTime = new DateTime(2010, 1, 1, makroBytes[6], makroBytes[7], 0);
 
-			makro.Intervall = new DateTime(2010, 1, 1, (int)makroBytes[9], (int)makroBytes[10], 0);
+			makro.Intervall = new DateTime(2010, 1, 1, makroBytes[9], makroBytes[10], 0);
 
 			makro.WeekdaysTime = Weekdays.WeekdayFromByte(makroBytes[8]);
 			makro.IntervallTrigger = (makroBytes[8] & 0x80) >= 128;
