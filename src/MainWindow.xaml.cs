@@ -709,12 +709,12 @@ namespace FS20MST2
                     {
                         makroList = (ObservableCollection<Makro>) serializer.Deserialize(reader);
                         // With 53 entries, the last 3 are dropped.
-                        if (makroList.Count > 50)
+                        if (makroList.Count > Makro.MaxMakros)
                         {
                             MessageUtils.ShowInfo(String.Format(
                                 "In der XML-Datei sind mehr als die maximal erlaubten {0} Makros abgespeichert, die überschüssigen werden verworfen.",
-                                50));
-                            while (makroList.Count > 50)
+                                Makro.MaxMakros));
+                            while (makroList.Count > Makro.MaxMakros)
                             {
                                 makroList.RemoveAt(makroList.Count - 1);
                             }
@@ -1030,7 +1030,7 @@ namespace FS20MST2
             // The list holds at most 50 Makros, the same limit the XML loader enforces.
             if (!IsMakroAddable())
             {
-                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", 50));
+                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", Makro.MaxMakros));
                 return;
             }
             ShowMask();
@@ -1141,7 +1141,7 @@ namespace FS20MST2
             }
             if (!IsMakroAddable())
             {
-                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", 50));
+                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", Makro.MaxMakros));
                 return;
             }
 
@@ -1261,7 +1261,7 @@ namespace FS20MST2
 
         private bool IsMakroAddable()
         {
-            return (this.MakroList.Count < 50);
+            return (this.MakroList.Count < Makro.MaxMakros);
         }
 
         /// <summary>

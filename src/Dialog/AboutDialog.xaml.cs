@@ -33,9 +33,9 @@ namespace FS20MST2.Dialog
             byte[] commandVersion = new byte[1];
             // Only two product IDs get a version request byte; for any other device the request
             // byte stays 0.
-            if (device.PID == 0xE01E) 
+            if (device.PID == MainWindow.PIDMst2) 
                 commandVersion[0] = 0x66;
-            else if(device.PID == 0xE00D)
+            else if(device.PID == MainWindow.PIDMst1)
                 commandVersion[0] = 0x46;
 
             commandVersion = device.CommunicateToDevice(commandVersion, 250, 15);
@@ -82,9 +82,9 @@ namespace FS20MST2.Dialog
                     try
                     {
                         int versionDevice = GetFirmwareVersion(device);
-                        // The download hint is shown only for the 0xE01E device when its version
+                        // The download hint is shown only for the MST2 when its version
                         // is below 200.
-                        if (versionDevice < FirmwareVersionNewFeatures2013 && device.PID == 0xE01E)
+                        if (versionDevice < FirmwareVersionNewFeatures2013 && device.PID == MainWindow.PIDMst2)
                             MessageBox.Show("Es ist eine neue Firmware-Version im MIROTOR-Webshop auf der Produktseite zum FS20 MST2 kostenfrei erhältlich.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                         
                         firmwareVersion = FormatFirmwareVersion(versionDevice);

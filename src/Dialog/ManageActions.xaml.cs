@@ -100,7 +100,7 @@ namespace FS20MST2.Dialog
             // Neue Aktion anlegen
             if (!this.ManagedMakro.IsFS20CommandAddable())
             {
-                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", 50));
+                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", Makro.MaxFS20Commands));
                 return;
             }
             ActionDialog dialog = new ActionDialog();
@@ -198,11 +198,10 @@ namespace FS20MST2.Dialog
                 MessageUtils.ShowError("Zum Kopieren muss zuvor eine Aktion ausgewählt werden.");
                 return;
             }
-            // The message quotes 50 as the limit, but IsFS20CommandAddable is what decides. The
-            // same check guards Add.
+            // The same check guards Add.
             if (!this.ManagedMakro.IsFS20CommandAddable())
             {
-                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", 50));
+                MessageUtils.ShowError(String.Format("Es können maximal {0} Aktionen zu einem Makro angelegt werden.", Makro.MaxFS20Commands));
                 return;
             }
             int indexToInsert = this.ManagedMakro.FS20Actions.IndexOf(CurrentFS20Command);
