@@ -535,8 +535,7 @@ namespace FS20MST2
             {
                 // Dateierweiterung herausfinden
                 char[] seperator = new char[] {'.'};
-                String[] strlist = null;
-                strlist = dlg.FileName.Split(seperator);
+                String[] strlist = dlg.FileName.Split(seperator);
                 // The text after the last dot decides the format, whatever its case. A name
                 // without a dot yields the whole name.
                 string extension = strlist[strlist.Length - 1].ToLower();
@@ -562,11 +561,11 @@ namespace FS20MST2
         {
             // Wenn der Dateiname nicht vorhanden ist oder zwar vorhanden ist aber nicht das XML-Format hat
             // => als...speichern
-            string[] test = filename.Split(new char[] {'.'});
+            string[] filenameParts = filename.Split(new char[] {'.'});
             // Splitting an empty string yields one empty element, so an empty name also goes to
             // Save As.
-            string lastChar = test[test.Length - 1].ToLower();
-            if (filename == String.Empty || lastChar != "xml")
+            string extension = filenameParts[filenameParts.Length - 1].ToLower();
+            if (filename == String.Empty || extension != "xml")
             {
                 SaveCurrentMakroListAs();
             }
@@ -811,7 +810,7 @@ namespace FS20MST2
                         // that decides the offset of everything after it. Examples: 0x41 keeps
                         // Sunday and Saturday and clears Monday to Friday, 0x80 is an interval,
                         // and 0x00 reads no time.
-                        ushort startCondition = (ushort) (buffer[0]);
+                        ushort startCondition = buffer[0];
                         // 1 Byte lesen fuer Zeitsteuerung
 
                         if ((startCondition & 0x7F) != 0)

@@ -290,7 +290,7 @@ namespace FS20MST2.Dialog
 		/// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
 		private void ButtonSend_Click(object sender, RoutedEventArgs e)
 		{
-			SiUSBXpDevice sim = MainWindow.GetDevice(0);
+			SiUSBXpDevice device = MainWindow.GetDevice(0);
 			bool communicationAllRight = false;
 
 			// The same normalization as OK is applied, so the test send uses the current
@@ -302,7 +302,7 @@ namespace FS20MST2.Dialog
 				FS20Action.Time = 255;
 			}
 
-			if (sim != null && sim.IsConnected)
+			if (device != null && device.IsConnected)
 			{
 				try
 				{
@@ -314,7 +314,7 @@ namespace FS20MST2.Dialog
 					completeCommand[0] = 83;
 					FS20Action.ExtCommandToBytes().CopyTo(completeCommand, 1);
 
-					completeCommand = sim.CommunicateToDevice(completeCommand, 0, 10);
+					completeCommand = device.CommunicateToDevice(completeCommand, 0, 10);
 
 					if (completeCommand != null && completeCommand[0] == 83)
 					{
@@ -328,7 +328,7 @@ namespace FS20MST2.Dialog
 				{
 					// The device is disconnected whether sending succeeds or throws. Any exception
 					// ends in the error message below.
-					sim.Disconnect();
+					device.Disconnect();
 				}
 			}
 

@@ -119,37 +119,37 @@ namespace FS20MST2.Dialog
         {
             // The array is built fresh and then assigned whole to Usage. Changing elements of the
             // existing array in place would not raise a property change for the binding.
-            int[] iTemp = new int[24 * 7];
+            int[] usage = new int[24 * 7];
             // MakroList must be set before the window renders; if it is null, the foreach throws a
             // NullReferenceException.
-            foreach (Makro makroTemp in this.MakroList)
+            foreach (Makro makro in this.MakroList)
             {
-                if (makroTemp.StartTrigger)
+                if (makro.StartTrigger)
                 {
                     // Each trigger adds FS20Actions.Count commands to its hour on every selected
                     // weekday.
-                    iTemp = this.AddUsage(iTemp, makroTemp.WeekdaysTime, makroTemp.StartTime.Hour, makroTemp.FS20Actions.Count);
+                    usage = this.AddUsage(usage, makro.WeekdaysTime, makro.StartTime.Hour, makro.FS20Actions.Count);
                 }
 
-                if (makroTemp.EndTrigger)
+                if (makro.EndTrigger)
                 {
-                    iTemp = this.AddUsage(iTemp, makroTemp.WeekdaysTime, makroTemp.EndTime.Hour, makroTemp.FS20Actions.Count);
+                    usage = this.AddUsage(usage, makro.WeekdaysTime, makro.EndTime.Hour, makro.FS20Actions.Count);
                 }
 
-                if (makroTemp.IntervallTrigger)
+                if (makro.IntervallTrigger)
                 {
                     // The interval run is placed on EndTime's date at StartTime's hour and minute,
                     // so the loop compares only times of day. Example: start 08:00, end 10:30 and
                     // interval 01:00 add the actions to hours 8, 9 and 10.
-                    DateTime tempDate = new DateTime(makroTemp.EndTime.Year, makroTemp.EndTime.Month, makroTemp.EndTime.Day, makroTemp.StartTime.Hour, makroTemp.StartTime.Minute, 0);
-                    while (tempDate <= makroTemp.EndTime)
+                    DateTime tempDate = new DateTime(makro.EndTime.Year, makro.EndTime.Month, makro.EndTime.Day, makro.StartTime.Hour, makro.StartTime.Minute, 0);
+                    while (tempDate <= makro.EndTime)
                     {
-                        iTemp = this.AddUsage(iTemp, makroTemp.WeekdaysTime, tempDate.Hour, makroTemp.FS20Actions.Count);
+                        usage = this.AddUsage(usage, makro.WeekdaysTime, tempDate.Hour, makro.FS20Actions.Count);
                         // A zero interval (the default until the time is edited) does not
                         // advance tempDate, so the start hour is counted once.
-                        tempDate = tempDate.AddHours(makroTemp.Intervall.Hour);
-                        tempDate = tempDate.AddMinutes(makroTemp.Intervall.Minute);
-                        if (makroTemp.Intervall.Hour == 0 && makroTemp.Intervall.Minute == 0)
+                        tempDate = tempDate.AddHours(makro.Intervall.Hour);
+                        tempDate = tempDate.AddMinutes(makro.Intervall.Minute);
+                        if (makro.Intervall.Hour == 0 && makro.Intervall.Minute == 0)
                         {
                             break;
                         }
@@ -157,17 +157,17 @@ namespace FS20MST2.Dialog
                 }
             }
 
-            this.Usage = iTemp;
+            this.Usage = usage;
         }
 
         /// <summary>
         /// The add usage.
         /// </summary>
-        /// <param name="oldvalues">
-        /// The oldvalues.
+        /// <param name="usage">
+        /// The usage.
         /// </param>
-        /// <param name="tempWeekdays">
-        /// The temp Weekdays.
+        /// <param name="weekdays">
+        /// The weekdays.
         /// </param>
         /// <param name="hour">
         /// The hour.
@@ -178,47 +178,47 @@ namespace FS20MST2.Dialog
         /// <returns>
         /// The added usage int [ ].
         /// </returns>
-        private int[] AddUsage(int[] oldvalues, Weekdays tempWeekdays, int hour, int actionCount)
+        private int[] AddUsage(int[] usage, Weekdays weekdays, int hour, int actionCount)
         {
             // The day offsets are Monday 0, Tuesday 24 and so on up to Sunday 144. Example: hour 9
             // on Wednesday goes to index 57. The hour comes from DateTime.Hour, so it stays within
             // 0 to 23. The array passed in is changed and then returned.
-            if (tempWeekdays.Monday)
+            if (weekdays.Monday)
             {
-                oldvalues[hour] += actionCount;
+                usage[hour] += actionCount;
             }
 
-            if (tempWeekdays.Tuesday)
+            if (weekdays.Tuesday)
             {
-                oldvalues[hour + 24] += actionCount;
+                usage[hour + 24] += actionCount;
             }
 
-            if (tempWeekdays.Wednesday)
+            if (weekdays.Wednesday)
             {
-                oldvalues[hour + 48] += actionCount;
+                usage[hour + 48] += actionCount;
             }
 
-            if (tempWeekdays.Thursday)
+            if (weekdays.Thursday)
             {
-                oldvalues[hour + 72] += actionCount;
+                usage[hour + 72] += actionCount;
             }
 
-            if (tempWeekdays.Friday)
+            if (weekdays.Friday)
             {
-                oldvalues[hour + 96] += actionCount;
+                usage[hour + 96] += actionCount;
             }
 
-            if (tempWeekdays.Saturday)
+            if (weekdays.Saturday)
             {
-                oldvalues[hour + 120] += actionCount;
+                usage[hour + 120] += actionCount;
             }
 
-            if (tempWeekdays.Sunday)
+            if (weekdays.Sunday)
             {
-                oldvalues[hour + 144] += actionCount;
+                usage[hour + 144] += actionCount;
             }
 
-            return oldvalues;
+            return usage;
         }
 
         /// <summary>The ellipse_ mouse left button down.</summary>

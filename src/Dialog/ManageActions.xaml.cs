@@ -20,7 +20,7 @@ namespace FS20MST2.Dialog
         // ---------------------------------------------------------------------------
         // Member variables
         // ---------------------------------------------------------------------------
-        private readonly string DefaultHouseCode;
+        private readonly string defaultHouseCode;
         private MainWindow mainWindow;
         private bool isWindowClosed;
         private ListViewDragDropManager<FS20Command> actionListViewDragDropManager = null;
@@ -38,7 +38,7 @@ namespace FS20MST2.Dialog
 
             this.isWindowClosed = false;
             this.mainWindow = mainWindow;
-            this.DefaultHouseCode = this.mainWindow.DefaultHouseCode;
+            this.defaultHouseCode = this.mainWindow.DefaultHouseCode;
             this.ManagedMakro = makro;
 
             // Preselects the first action when the macro has any. Otherwise nothing is selected
@@ -106,7 +106,7 @@ namespace FS20MST2.Dialog
             ActionDialog dialog = new ActionDialog();
             dialog.Owner = this;
             // New actions start with the main window's default house code.
-            dialog.FS20Action.HouseCode = DefaultHouseCode;
+            dialog.FS20Action.HouseCode = this.defaultHouseCode;
             // The semi-transparent mask covers this window while the modal action dialog is open.
             ShowMask();
             bool? result = dialog.ShowDialog();

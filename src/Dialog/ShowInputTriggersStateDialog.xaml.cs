@@ -112,13 +112,13 @@ namespace FS20MST2.Dialog
                     if (response != null && response.Length >= 2 && response[0] == 107)
                     {
                         // Bits 0 to 5 map to inputs 1 to 6; bits 6 and 7 are ignored.
-                        byte x = response[1];
-                        this.InputTrigger1 = GetBit(x, 0) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
-                        this.InputTrigger2 = GetBit(x, 1) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
-                        this.InputTrigger3 = GetBit(x, 2) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
-                        this.InputTrigger4 = GetBit(x, 3) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
-                        this.InputTrigger5 = GetBit(x, 4) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
-                        this.InputTrigger6 = GetBit(x, 5) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
+                        byte inputBits = response[1];
+                        this.InputTrigger1 = GetBit(inputBits, 0) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
+                        this.InputTrigger2 = GetBit(inputBits, 1) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
+                        this.InputTrigger3 = GetBit(inputBits, 2) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
+                        this.InputTrigger4 = GetBit(inputBits, 3) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
+                        this.InputTrigger5 = GetBit(inputBits, 4) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
+                        this.InputTrigger6 = GetBit(inputBits, 5) ? Makro.ContactStateEnum.High : Makro.ContactStateEnum.Low; // für FS20MST2 ist Bit=1 --> High
                         return;
                     }
                 }

@@ -158,14 +158,14 @@ namespace FS20MST2.Dialog
             {
                 BinaryReader reader = new BinaryReader(fileStream);
                 // The first four bytes is the length of the firmware
-                byte[] lineBytesRead = reader.ReadBytes(4);
+                byte[] lengthBytes = reader.ReadBytes(4);
                 // Bytes 0 and 1 form the low 16 bits and bytes 2 and 3 the high 16 bits, each pair
                 // high byte first. {0x12, 0x34, 0x00, 0x01} gives 0x00011234 = 70196.
                 int firmwareLength = 0;
-                firmwareLength += lineBytesRead[0] * 0x100;
-                firmwareLength += lineBytesRead[1];
-                firmwareLength += lineBytesRead[2] * 0x1000000;
-                firmwareLength += lineBytesRead[3] * 0x10000;
+                firmwareLength += lengthBytes[0] * 0x100;
+                firmwareLength += lengthBytes[1];
+                firmwareLength += lengthBytes[2] * 0x1000000;
+                firmwareLength += lengthBytes[3] * 0x10000;
 
                 // This stream is closed in the finally below; the worker opens the file again on
                 // its own. Both open it read-only and shared, so the two may overlap.

@@ -234,26 +234,26 @@ namespace FS20MST2.Model
         /// <summary>
         /// The weekday from byte.
         /// </summary>
-        /// <param name="temp">
-        /// The temp.
+        /// <param name="value">
+        /// The weekday byte.
         /// </param>
         /// <returns>
         /// The FS20MST2.Model.Weekdays.
         /// </returns>
-        public static Weekdays WeekdayFromByte(byte temp)
+        public static Weekdays WeekdayFromByte(byte value)
         {
             // Bit layout: bit 0 (1) is Sunday and bit 6 (64) is Saturday; bit 7 (128) is ignored.
             // Example: 62 = 2 + 4 + 8 + 16 + 32 gives Monday to Friday. This must stay the same as
             // in ToByte.
             return new Weekdays
                 {
-                    Sunday = (temp & 1) != 0, 
-                    Monday = (temp & 2) != 0, 
-                    Tuesday = (temp & 4) != 0, 
-                    Wednesday = (temp & 8) != 0, 
-                    Thursday = (temp & 16) != 0, 
-                    Friday = (temp & 32) != 0, 
-                    Saturday = (temp & 64) != 0
+                    Sunday = (value & 1) != 0, 
+                    Monday = (value & 2) != 0, 
+                    Tuesday = (value & 4) != 0, 
+                    Wednesday = (value & 8) != 0, 
+                    Thursday = (value & 16) != 0, 
+                    Friday = (value & 32) != 0, 
+                    Saturday = (value & 64) != 0
                 };
         }
 
@@ -290,44 +290,44 @@ namespace FS20MST2.Model
             // The layout matches WeekdayFromByte, so WeekdayFromByte(w.ToByte()) gives back the
             // same days. The largest sum is 127 with all days set, so the byte never overflows; no
             // days gives 0.
-            byte temp = 0;
+            byte result = 0;
 
             if (this.Sunday)
             {
-                temp += 1;
+                result += 1;
             }
 
             if (this.Monday)
             {
-                temp += 2;
+                result += 2;
             }
 
             if (this.Tuesday)
             {
-                temp += 4;
+                result += 4;
             }
 
             if (this.Wednesday)
             {
-                temp += 8;
+                result += 8;
             }
 
             if (this.Thursday)
             {
-                temp += 16;
+                result += 16;
             }
 
             if (this.Friday)
             {
-                temp += 32;
+                result += 32;
             }
 
             if (this.Saturday)
             {
-                temp += 64;
+                result += 64;
             }
 
-            return temp;
+            return result;
         }
 
         #endregion

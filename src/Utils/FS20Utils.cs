@@ -14,8 +14,8 @@ namespace FS20MST2.Utils
         /// <returns>The get possible times</returns>
         public static double[] GetPossibleTimes()
         {
-            var tempHashTable = new List<double>();
-            tempHashTable.Add(0);
+            var possibleTimes = new List<double>();
+            possibleTimes.Add(0);
             for (int a = 0; a <= 12; a++)
             {
                 for (int b = 1; b <= 15; b++)
@@ -24,14 +24,14 @@ namespace FS20MST2.Utils
                     // skipped. Example: a = 2, b = 3 gives 3.0. The largest value is 15 * 4096 *
                     // 0.25 = 15360, and the list is ordered by a, then by b, not sorted.
                     double tempValue = Math.Pow(2, a) * b * 0.25;
-                    if (!tempHashTable.Contains(tempValue))
+                    if (!possibleTimes.Contains(tempValue))
                     {
-                        tempHashTable.Add(tempValue);
+                        possibleTimes.Add(tempValue);
                     }
                 }
             }
 
-            return tempHashTable.ToArray();
+            return possibleTimes.ToArray();
         }
     }
 }
