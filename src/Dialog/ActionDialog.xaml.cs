@@ -250,11 +250,11 @@ namespace FS20MST2.Dialog
 		}
 
 		/// <summary>
-		/// Handles the Click event of the Button1 control.
+		/// Handles the Click event of the ButtonOk control.
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
 		/// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-		private void Button1_Click(object sender, RoutedEventArgs e)
+		private void ButtonOk_Click(object sender, RoutedEventArgs e)
 		{
 			DialogResult = true;
 			// The combo box stores the command as text, so the byte is resolved again before the
@@ -273,11 +273,11 @@ namespace FS20MST2.Dialog
 		}
 
 		/// <summary>
-		/// Handles the Click event of the Button2 control.
+		/// Handles the Click event of the ButtonCancel control.
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
 		/// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void ButtonCancel_Click(object sender, RoutedEventArgs e)
 		{
 			DialogResult = false;
 			Close();

@@ -36,7 +36,7 @@ namespace FS20MST2.Dialog
 			// Add reads TempMakro after ShowDialog; Edit replaces it with a clone beforehand.
 			TempMakro = new Makro();
 
-			// These rules are given the dialog so that they can switch its button1 while they
+			// These rules are given the dialog so that they can switch its buttonOk while they
 			// validate.
 			BindingHouseCode.ValidationRules.Add(new FS20HCExpression(this));
 			BindingAdress.ValidationRules.Add(new FS20AdExpression(this));
@@ -95,16 +95,16 @@ namespace FS20MST2.Dialog
 		}
 
 		/// <summary>
-		/// Handles the Click event of the Button1 control.
+		/// Handles the Click event of the ButtonOk control.
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
 		/// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-		private void Button1_Click(object sender, RoutedEventArgs e)
+		private void ButtonOk_Click(object sender, RoutedEventArgs e)
 		{
 			// The time boxes write back when they lose focus, which Enter alone does not cause.
 			// Taking the focus commits them, and a time that fails its rule switches OK off.
-			button1.Focus();
-			if (!button1.IsEnabled)
+			buttonOk.Focus();
+			if (!buttonOk.IsEnabled)
 			{
 				return;
 			}
@@ -113,11 +113,11 @@ namespace FS20MST2.Dialog
 		}
 
 		/// <summary>
-		/// Handles the Click event of the Button2 control.
+		/// Handles the Click event of the ButtonCancel control.
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
 		/// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void ButtonCancel_Click(object sender, RoutedEventArgs e)
 		{
 			DialogResult = false;
 		}

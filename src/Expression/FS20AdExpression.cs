@@ -35,14 +35,14 @@ namespace FS20MST2.Expression
                     // Validation succeeded for each condition; return a valid result. 
                     if (makroDialog != null)
                     { 
-                        // Every valid result enables the owning dialog's button1 and every invalid
+                        // Every valid result enables the owning dialog's buttonOk and every invalid
                         // result disables it, so the button always tracks the last validation.
                         // With the parameterless constructor, no button is touched.
-                        makroDialog.button1.IsEnabled = true;
+                        makroDialog.buttonOk.IsEnabled = true;
                     }
                     else if (actionDialog != null)
                     {
-                        actionDialog.button1.IsEnabled = true;
+                        actionDialog.buttonOk.IsEnabled = true;
                     }
                     return new ValidationResult(true, null);
                 }
@@ -51,11 +51,11 @@ namespace FS20MST2.Expression
 
             if (makroDialog != null)
             {
-                makroDialog.button1.IsEnabled = false;
+                makroDialog.buttonOk.IsEnabled = false;
             }
             else if (actionDialog != null)
             {
-                actionDialog.button1.IsEnabled = false;
+                actionDialog.buttonOk.IsEnabled = false;
             }
             // Validation for one or more conditions failed; return an invalid result showing why.
             return new ValidationResult(false, "Die Adresse muss 4 Ziffern von 1-4 enthalten.");

@@ -28,14 +28,14 @@ namespace FS20MST2.Expression
                 && group.Validate(houseCode.Substring(0, 4), cultureInfo).IsValid
                 && group.Validate(houseCode.Substring(4, 4), cultureInfo).IsValid;
 
-            // Every result switches the owning dialog's button1, as FS20AdExpression does.
+            // Every result switches the owning dialog's buttonOk, as FS20AdExpression does.
             if (makroDialog != null)
             {
-                makroDialog.button1.IsEnabled = isValid;
+                makroDialog.buttonOk.IsEnabled = isValid;
             }
             else if (actionDialog != null)
             {
-                actionDialog.button1.IsEnabled = isValid;
+                actionDialog.buttonOk.IsEnabled = isValid;
             }
             return isValid ? ValidationResult.ValidResult : new ValidationResult(false, "Der Hauscode muss 8 Ziffern von 1-4 enthalten.");
         }

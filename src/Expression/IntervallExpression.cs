@@ -39,12 +39,12 @@ namespace FS20MST2.Expression
 			{
 				if (dT.Hour != 0 || dT.Minute != 0)
 				{
-					makroDialog.button1.IsEnabled = true;
+					makroDialog.buttonOk.IsEnabled = true;
 					return new ValidationResult(true, null);
 				}
 			}
 
-			makroDialog.button1.IsEnabled = false;
+			makroDialog.buttonOk.IsEnabled = false;
 			return new ValidationResult(false, "Die eingegebene Zeit muss im Format HH:mm sein und der Intervall darf nicht 00:00 sein. z.B. 23:59, 10:12");
 		}
 	}

@@ -31,7 +31,7 @@ namespace FS20MST2.Expression
         /// </param>
         public TimeExpression(MakroDialog makroDialog)
         {
-            // The dialog is kept so that Validate can enable or disable its button1.
+            // The dialog is kept so that Validate can enable or disable its buttonOk.
             this.makroDialog = makroDialog;
         }
 
@@ -50,13 +50,13 @@ namespace FS20MST2.Expression
             // date or time. value.ToString() throws if the bound value is null.
             if (DateTime.TryParse(value.ToString(), out dt))
             {
-                // The result also sets the enabled state of the dialog's button1, so the button
+                // The result also sets the enabled state of the dialog's buttonOk, so the button
                 // always reflects the last text validated.
-                this.makroDialog.button1.IsEnabled = true;
+                this.makroDialog.buttonOk.IsEnabled = true;
                 return new ValidationResult(true, null);
             }
 
-            this.makroDialog.button1.IsEnabled = false;
+            this.makroDialog.buttonOk.IsEnabled = false;
             return new ValidationResult(false, "Die eingegebene Zeit muss im Format HH:mm sein. z.B. 23:59, 10:12");
         }
 
