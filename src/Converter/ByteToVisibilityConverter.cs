@@ -8,10 +8,10 @@ namespace FS20MST2.Converter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            byte convert = (byte)value;
+            byte byteValue = (byte)value;
             // Both 0x00 and 0xFF hide the bound element; any other byte shows it. The value must
             // be a boxed byte, or the cast throws.
-            if (convert == 0xFF || convert == 0x00)
+            if (byteValue == 0xFF || byteValue == 0x00)
                 return Visibility.Hidden;
 
             return Visibility.Visible;

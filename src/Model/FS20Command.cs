@@ -99,20 +99,20 @@ namespace FS20MST2.Model
                 // Shorter stored values are left-padded with '1', the digit that encodes a 00 bit
                 // pair, so the value keeps the field width that CommandToBytes splits with
                 // Substring(0,4) and Substring(4,4). Longer strings are not truncated.
-                string temp = houseCode;
-                for (int i = temp.Length; i < 8; i++)
-                    temp = "1" + temp;
+                string padded = houseCode;
+                for (int i = padded.Length; i < 8; i++)
+                    padded = "1" + padded;
 
-                houseCode = temp;
+                houseCode = padded;
                 return houseCode;
             }
             set
             {
-                string temp = value;
-                for (int i = temp.Length; i < 8; i++)
-                    temp = "1" + temp;
+                string padded = value;
+                for (int i = padded.Length; i < 8; i++)
+                    padded = "1" + padded;
 
-                houseCode = temp;
+                houseCode = padded;
                 RaisePropertyChangedEvent("HouseCode");
             }
         }
@@ -126,20 +126,20 @@ namespace FS20MST2.Model
             {
                 // Pads to four digits with '1' for the same reason as the house code; "12" becomes
                 // "1112".
-                string temp = address;
-                for (int i = temp.Length; i < 4; i++)
-                    temp = "1" + temp;
+                string padded = address;
+                for (int i = padded.Length; i < 4; i++)
+                    padded = "1" + padded;
 
-                address = temp;
+                address = padded;
                 return address;
             }
             set
             {
-                string temp = value;
-                for (int i = temp.Length; i < 4; i++)
-                    temp = "1" + temp;
+                string padded = value;
+                for (int i = padded.Length; i < 4; i++)
+                    padded = "1" + padded;
 
-                address = temp;
+                address = padded;
                 RaisePropertyChangedEvent("Adress");
             }
         }
